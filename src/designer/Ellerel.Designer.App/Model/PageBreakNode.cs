@@ -1,0 +1,7 @@
+namespace Ellerel.Designer.App.Model;
+
+/// <summary>A forced page break.</summary>
+public sealed class PageBreakNode : DesignerElementBase
+{
+    public override string OutlineLabel => "Page break";
+}

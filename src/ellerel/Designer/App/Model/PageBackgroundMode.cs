@@ -1,0 +1,9 @@
+namespace Ellerel.Designer.App.Model;
+
+public enum PageBackgroundMode
+{
+    NONE,
+    COLOR,
+    GRADIENT,
+    IMAGE
+}

@@ -1,0 +1,8 @@
+namespace Ellerel.Designer.App.Model;
+
+public enum WatermarkMode
+{
+    NONE,
+    TEXT,
+    IMAGE
+}
