@@ -295,7 +295,7 @@ public static class CodeEmitter
             };
 
             // Repeat is meaningful only on Header/Footer; ignore otherwise.
-            string? trailing = row.Kind != RowKind.REGULAR && row.Repeat != TableRowRepeat.NONE
+            string? trailing = row.Kind != RowKind.BODY && row.Repeat != TableRowRepeat.NONE
                 ? $"repeat: TableRowRepeat.{row.Repeat}"
                 : null;
 

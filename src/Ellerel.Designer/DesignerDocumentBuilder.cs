@@ -502,15 +502,15 @@ public static class DesignerDocumentBuilder
                 break;
 
             case DocRow row:
-                if (designerElement is not RowNode rowNode)
+                if (designerElement is not RowNode rNode)
                 {
                     return;
                 }
 
-                for (var i = 0; i < row.Items.Count && i < rowNode.Items.Count; i++)
+                for (var i = 0; i < row.Items.Count && i < rNode.Items.Count; i++)
                 {
                     var item = row.Items[i];
-                    var itemNode = rowNode.Items[i];
+                    var itemNode = rNode.Items[i];
                     map[item] = itemNode;
                     PairUp(item.Content, itemNode.Content, map);
                 }

@@ -23,8 +23,8 @@ public sealed partial class TableRowNode : DesignerElementBase, IInspectable
 
     public override string OutlineLabel => Kind switch
     {
-        RowKind.Header => $"Header row ({Cells.Count} cells)",
-        RowKind.Footer => $"Footer row ({Cells.Count} cells)",
+        RowKind.HEADER => $"Header row ({Cells.Count} cells)",
+        RowKind.FOOTER => $"Footer row ({Cells.Count} cells)",
         _ => $"Row ({Cells.Count} cells)",
     };
 

@@ -145,7 +145,7 @@ public sealed partial class RowItemNode : DesignerElementBase, IInspectable
     public partial float Value { get; set; } = 1f;
 
     public override string OutlineLabel =>
-        Sizing == DocRowItemSizing.Fixed ? $"Fixed ({Value:0.#} pt)" : $"Relative (weight {Value:0.#})";
+        Sizing == DocRowItemSizing.FIXED ? $"Fixed ({Value:0.#} pt)" : $"Relative (weight {Value:0.#})";
 
     public IReadOnlyList<PropertyCategory> GetPropertyCategories() =>
     [
@@ -180,13 +180,13 @@ public sealed partial class RowNode : DesignerElementBase, IInspectable, IPagina
 public sealed partial class ColumnDefNode : DesignerElementBase, IInspectable
 {
     [ObservableProperty]
-    public partial ColumnKind Kind { get; set; } = ColumnKind.Relative;
+    public partial ColumnKind Kind { get; set; } = ColumnKind.RELATIVE;
 
     [ObservableProperty]
     public partial float Value { get; set; } = 1f;
 
     public override string OutlineLabel =>
-        Kind == ColumnKind.Fixed ? $"Fixed {Value:0.#} pt" : $"Relative {Value:0.#}";
+        Kind == ColumnKind.FIXED ? $"Fixed {Value:0.#} pt" : $"Relative {Value:0.#}";
 
     public IReadOnlyList<PropertyCategory> GetPropertyCategories() =>
     [

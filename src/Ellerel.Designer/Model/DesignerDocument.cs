@@ -86,7 +86,7 @@ public sealed partial class DesignerDocument : ObservableObject, IInspectable
             Name = "Page",
             Entries =
             [
-                PropertyEntry.Enum<PageSizePreset>("Page size", () => ToPreset(PageSize), v => PageSize = v is null ? null : FromPreset(v.Value), optional: true,
+                PropertyEntry.Enum<PageSizePreset>("Page size", () => ToPreset(PageSize), v => PageSize = v is null ? null : FromPreset(v.Value), allowUnset: true,
                     help: "Blank uses the renderer's default page size."),
                 PropertyEntry.Bool("Landscape", () => Landscape, v => Landscape = v),
                 PropertyEntry.Text("Margin", () => PropertyParsing.Format(MarginAll), v => MarginAll = PropertyParsing.ParseFloat(v, MarginAll),
@@ -106,7 +106,7 @@ public sealed partial class DesignerDocument : ObservableObject, IInspectable
             Name = "Watermark",
             Entries =
             [
-                PropertyEntry.Enum<WatermarkMode>("Mode", () => Watermark.Mode, v => Watermark.Mode = v.GetValueOrDefault(), optional: false),
+                PropertyEntry.Enum<WatermarkMode>("Mode", () => Watermark.Mode, v => Watermark.Mode = v.GetValueOrDefault(), allowUnset: false),
                 PropertyEntry.Text("Text", () => Watermark.Text, v => Watermark.Text = v.Replace("\r", "").Replace("\n", " "), "Text watermarks only."),
                 PropertyEntry.ColorField("Color", () => Watermark.Color, v => Watermark.Color = v ?? Colors.Grey.Medium, help: "Text watermarks only. Opacity is the separate knob below."),
                 PropertyEntry.Text("Opacity", () => PropertyParsing.Format(Watermark.Opacity), v => Watermark.Opacity = Math.Clamp(PropertyParsing.ParseFloat(v, Watermark.Opacity), 0.01f, 1f), "0–1; the default is 0.15."),
@@ -121,12 +121,12 @@ public sealed partial class DesignerDocument : ObservableObject, IInspectable
             Name = "Page background",
             Entries =
             [
-                PropertyEntry.Enum<PageBackgroundMode>("Mode", () => PageBackground.Mode, v => PageBackground.Mode = v.GetValueOrDefault(), optional: false),
+                PropertyEntry.Enum<PageBackgroundMode>("Mode", () => PageBackground.Mode, v => PageBackground.Mode = v.GetValueOrDefault(), allowUnset: false),
                 PropertyEntry.ColorField("Color", () => PageBackground.Color, v => PageBackground.Color = v ?? Colors.White, help: "Color mode only."),
                 PropertyEntry.Text("Gradient angle", () => PropertyParsing.Format(PageBackground.GradientAngle), v => PageBackground.GradientAngle = PropertyParsing.ParseFloat(v, PageBackground.GradientAngle), "Degrees counter-clockwise from left→right; 90 is bottom→top."),
                 PropertyEntry.ColorField("Gradient from", () => PageBackground.GradientFrom, v => PageBackground.GradientFrom = v ?? Colors.White),
                 PropertyEntry.ColorField("Gradient to", () => PageBackground.GradientTo, v => PageBackground.GradientTo = v ?? Colors.Grey.Lighten2),
-                PropertyEntry.Enum<PageBackgroundFit>("Image fit", () => PageBackground.ImageFit, v => PageBackground.ImageFit = v.GetValueOrDefault(), optional: false, help: "Image mode only."),
+                PropertyEntry.Enum<PageBackgroundFit>("Image fit", () => PageBackground.ImageFit, v => PageBackground.ImageFit = v.GetValueOrDefault(), allowUnset: false, help: "Image mode only."),
                 PropertyEntry.Text("Image file", () => PageBackground.ImageFileName ?? "(none)", help: "Pick via right-click on the Document node → Choose page background image…"),
             ]
         }

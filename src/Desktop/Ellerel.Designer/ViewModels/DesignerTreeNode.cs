@@ -6,7 +6,7 @@ using System.Windows.Input;
 
 namespace Ellerel.Designer.App.ViewModels;
 
-public sealed record ContextAction(string Label, ICommand Command, object? Parameter);
+public sealed record ContextAction(string Label, ICommand Command, object? Parameter = null);
 
 public sealed partial class DesignerTreeNode(object target, string icon, string displayText, DesignerTreeNode? parent) : ObservableObject
 {

@@ -39,7 +39,7 @@ public sealed partial class ImageNode : DesignerElementBase, IInspectable, IPagi
                 PropertyEntry.Text("Height", () => this.Height is { } he ? PropertyParsing.Format(he) : "",
                     value => Height = string.IsNullOrWhiteSpace(value) ? null : Math.Max(0.1f, PropertyParsing.ParseFloat(value, this.Height ?? 100f)),
                     "Fixed height in points; with Width: contain-in-box. Blank uses Fit."),
-                PropertyEntry.Enum("Alignment", () => Alignment, value => Alignment = value, nullable: true),
+                PropertyEntry.Enum("Alignment", () => Alignment, value => Alignment = value, allowUnset: true),
             ],
         },
         PaginationEntries.Category(this),

@@ -34,7 +34,7 @@ public sealed partial class LineNode : DesignerElementBase, IInspectable, IPagin
                 PropertyEntry.Text("Width", () => this.Width is { } w ? PropertyParsing.Format(w) : "",
                     value => Width = string.IsNullOrWhiteSpace(value) ? null : Math.Max(0.1f, PropertyParsing.ParseFloat(value, this.Width ?? 100f)),
                     "Length in points. Blank spans the full content width."),
-                PropertyEntry.Enum("Alignment", () => Alignment, value => Alignment = value == TextAlignment.Justify ? null : value, nullable: true),
+                PropertyEntry.Enum("Alignment", () => Alignment, value => Alignment = value == TextAlignment.JUSTIFY ? null : value, allowUnset: true),
                 PropertyEntry.Enum("Style", () => (LineStyle?)Style, value => Style = value ?? Style),
             ],
         },

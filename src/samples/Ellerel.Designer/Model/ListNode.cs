@@ -30,12 +30,12 @@ public sealed partial class ListNode : DesignerElementBase, IInspectable, IPagin
                     "Kind",
                     () => Kind,
                     v => Kind = v ?? Kind,
-                    hasDefault: false),
+                    allowUnset: false),
                 PropertyEntry.Enum<ListNumberFormat>(
                     "Number format",
                     () => Format,
                     v => Format = v,
-                    hasDefault: true),
+                    allowUnset: true),
                 PropertyEntry.Text(
                     "Start",
                     () => Start?.ToString() ?? "",

@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Media;
 using System;
@@ -15,6 +16,19 @@ public sealed class NullableChoiceDisplayConverter : IValueConverter
     public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value?.ToString() ?? "(default)";
 
     public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
+}
+
+/// <summary>A colour as "#RRGGBB"; blank is unset, and text that is no colour leaves the value as it was.</summary>
+public sealed class ColorHexConverter : IValueConverter
+{
+    public static readonly ColorHexConverter Instance = new();
+
+    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value?.ToString() ?? "";
+
+    public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        value is not string text || string.IsNullOrWhiteSpace(text) ? null
+        : System.Text.RegularExpressions.Regex.IsMatch(text.Trim(), "^#?[0-9A-Fa-f]{6}$") ? Ellerel.Core.Color.FromHex(text.Trim())
+        : BindingOperations.DoNothing;
 }
 
 public sealed class CountIsZeroConverter : IValueConverter

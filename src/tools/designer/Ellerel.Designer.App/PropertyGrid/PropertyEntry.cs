@@ -14,32 +14,32 @@ public abstract class PropertyEntry
     public required string Label { get; init; }
     public string? Description { get; init; }
 
-    public static TextPropertyEntry Text(string label, Func<string> get, Action<string>? set = null, string? description = null)
-        => new() { Label = label, Description = description, Get = get, Set = set };
+    public static TextPropertyEntry Text(string label, Func<string> get, Action<string>? set = null, string? help = null)
+        => new() { Label = label, Description = help, Get = get, Set = set };
 
-    public static BoolPropertyEntry Bool(string label, Func<bool> get, Action<bool>? set = null, string? description = null)
-        => new() { Label = label, Description = description, Get = get, Set = set };
+    public static BoolPropertyEntry Bool(string label, Func<bool> get, Action<bool>? set = null, string? help = null)
+        => new() { Label = label, Description = help, Get = get, Set = set };
 
-    public static EnumPropertyEntry Enum<TEnum>(string label, Func<TEnum?> get, Action<TEnum?>? set = null, bool allowUnset = false, string? description = null)
+    public static EnumPropertyEntry Enum<TEnum>(string label, Func<TEnum?> get, Action<TEnum?>? set = null, bool allowUnset = false, string? help = null)
         where TEnum : struct, System.Enum
         => new()
         {
             Label = label,
-            Description = description,
+            Description = help,
             EnumType = typeof(TEnum),
             AllowUnset = allowUnset,
             Get = () => get(),
             Set = set == null ? null : v => set((TEnum?)v),
         };
 
-    public static NullableBoolPropertyEntry NullableBool(string label, Func<bool?> get, Action<bool?>? set = null, string? description = null)
-        => new() { Label = label, Description = description, Get = get, Set = set };
+    public static NullableBoolPropertyEntry NullableBool(string label, Func<bool?> get, Action<bool?>? set = null, string? help = null)
+        => new() { Label = label, Description = help, Get = get, Set = set };
 
-    public static ColorPropertyEntry ColorField(string label, Func<Color?> get, Action<Color?>? set = null, string? description = null)
-        => new() { Label = label, Description = description, Get = get, Set = set };
+    public static ColorPropertyEntry ColorField(string label, Func<Color?> get, Action<Color?>? set = null, string? help = null)
+        => new() { Label = label, Description = help, Get = get, Set = set };
 
-    public static GroupPropertyEntry Group(string label, IReadOnlyList<PropertyEntry> children, string? description = null)
-        => new() { Label = label, Description = description, Children = children };
+    public static GroupPropertyEntry Group(string label, IReadOnlyList<PropertyEntry> children, string? help = null)
+        => new() { Label = label, Description = help, Children = children };
 }
 
 public sealed class TextPropertyEntry : PropertyEntry

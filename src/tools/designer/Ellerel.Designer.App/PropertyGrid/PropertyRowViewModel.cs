@@ -39,7 +39,7 @@ public sealed partial class PropertyRowViewModel : ObservableObject, IPropertyGr
     public PropertyEntry Entry { get; }
     public int IndentLevel { get; }
 
-    public Thickness LabelIndent => new(8 + IndentLevel * 14, 0, 4, 0);
+    public Avalonia.Thickness LabelIndent => new(8 + IndentLevel * 14, 0, 4, 0);
 
     public bool IsGroup => Entry is GroupPropertyEntry;
     public bool IsText => Entry is TextPropertyEntry;
