@@ -55,3 +55,42 @@ namespace Ellerel.Companion.Shared
         };
     }
 }
+
+namespace Ellerel.Companion.Shared
+{
+    using Ellerel.CompanionProtocol;
+
+    public sealed record PageGeometry(IReadOnlyList<HitboxDto> Hitboxes);
+
+    public static class CompanionGeometry
+    {
+        /// <summary>One box per numbered element per page it is drawn on, from the layout the renderer draws.</summary>
+        public static PageGeometry Compute(Document document, IReadOnlyDictionary<IElement, int> ids) =>
+            new([.. Layout.Of(document).Pages.SelectMany((page, index) => page.Content.Boxes
+                .Where(box => ids.ContainsKey(box.Element))
+                .Select(box => new HitboxDto(ids[box.Element], index, box.X, box.Y, box.Width, box.Height)))]);
+    }
+}
+
+namespace Ellerel.Companion
+{
+    using Avalonia.Media.Imaging;
+    using PDFtoImage;
+    using SkiaSharp;
+
+    public static class PdfRasterizer
+    {
+        /// <summary>One bitmap per page at 72 × <paramref name="scale"/> dpi, rendered by PDFium through PDFtoImage.</summary>
+        public static IReadOnlyList<Bitmap> RasterizePages(byte[] pdf, double scale) =>
+            [.. Conversion.ToImages(pdf, options: new RenderOptions(Dpi: (int)Math.Round(72 * scale), WithAnnotations: true)).Select(ToBitmap)];
+
+        private static Bitmap ToBitmap(SKBitmap page)
+        {
+            using (page)
+            using (var png = page.Encode(SKEncodedImageFormat.Png, 100))
+            {
+                return new Bitmap(png.AsStream());
+            }
+        }
+    }
+}
