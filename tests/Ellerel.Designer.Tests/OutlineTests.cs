@@ -25,7 +25,7 @@ public sealed class OutlineTests
         Node(vm, target).Actions.Any(a => a.Label == label);
 
     [Fact]
-    public void ToolbarAndDocumentMenuAddEveryBlockAndSelectIt()
+    public Task ToolbarAndDocumentMenuAddEveryBlockAndSelectIt() => Ui.Run(() =>
     {
         var vm = new DesignerViewModel { ChooseImageAsync = () => Task.FromResult<(byte[], string)?>(([1, 2, 3], "logo.png")) };
         vm.AddParagraphCommand.Execute(null);
@@ -44,10 +44,10 @@ public sealed class OutlineTests
         Assert.Equal("Image (logo.png)", Node(vm, vm.Document.Elements[6]).DisplayText);
         Assert.Same(vm.Document.Elements[7], vm.SelectedTarget);
         Assert.Equal(8, vm.TreeRoots[0].Children.Count);
-    }
+    });
 
     [Fact]
-    public void ContextActionsBuildTheStructureInsideBlocks()
+    public Task ContextActionsBuildTheStructureInsideBlocks() => Ui.Run(() =>
     {
         var vm = new DesignerViewModel();
         vm.AddTableCommand.Execute(null);
@@ -82,10 +82,10 @@ public sealed class OutlineTests
         Act(vm, list.Items[0].Content, "Add link run");
         Assert.Equal([typeof(TextRunNode), typeof(LinkRunNode)], list.Items[0].Content.Runs.Select(r => r.GetType()));
         Assert.Same(list.Items[0].Content.Runs[1], vm.SelectedTarget);
-    }
+    });
 
     [Fact]
-    public void HeaderAndFooterAreAddedOnceAndDeleteClearsTheSlot()
+    public Task HeaderAndFooterAreAddedOnceAndDeleteClearsTheSlot() => Ui.Run(() =>
     {
         var vm = new DesignerViewModel();
         vm.AddHeaderCommand.Execute(null);
@@ -104,10 +104,10 @@ public sealed class OutlineTests
         Assert.Null(vm.Document.Header);
         Assert.True(Has(vm, vm.Document, "Add page header"));
         Assert.Single(vm.Document.Elements);
-    }
+    });
 
     [Fact]
-    public void DeleteAndMoveRearrangeSiblings()
+    public Task DeleteAndMoveRearrangeSiblings() => Ui.Run(() =>
     {
         var vm = new DesignerViewModel();
         vm.AddParagraphCommand.Execute(null);
@@ -127,10 +127,10 @@ public sealed class OutlineTests
         Act(vm, line, "Delete");
         Assert.Equal([paragraph], vm.Document.Elements);
         Assert.Single(vm.TreeRoots[0].Children);
-    }
+    });
 
     [Fact]
-    public void DragReorderMovesBeforeOrAfterWithinOneParentOnly()
+    public Task DragReorderMovesBeforeOrAfterWithinOneParentOnly() => Ui.Run(() =>
     {
         var vm = new DesignerViewModel();
         vm.AddParagraphCommand.Execute(null);
@@ -150,10 +150,10 @@ public sealed class OutlineTests
         Assert.False(DesignerViewModel.CanReorder(N(table.Rows[0]), N(b)));
         Assert.False(vm.TryReorder(N(table.Columns[0]), N(table.Rows[0]), placeAfter: false));
         Assert.Equal([a, b, table], vm.Document.Elements);
-    }
+    });
 
     [Fact]
-    public async Task GeneratedCodeFollowsTheModel()
+    public Task GeneratedCodeFollowsTheModel() => Ui.Run(async () =>
     {
         var vm = new DesignerViewModel();
         vm.AddTableCommand.Execute(null);
@@ -190,5 +190,5 @@ public sealed class OutlineTests
         Act(vm, table, "Delete");
         await vm.RefreshCommand.ExecuteAsync(null);
         Assert.DoesNotContain(".Table(", vm.GeneratedCode);
-    }
+    });
 }

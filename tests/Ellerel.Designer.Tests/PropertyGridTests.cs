@@ -62,7 +62,7 @@ public sealed class PropertyGridTests
     }
 
     [Fact]
-    public async Task TheDocumentNodeReachesTheGridWithItsSettings()
+    public Task TheDocumentNodeReachesTheGridWithItsSettings() => Ui.Run(async () =>
     {
         var vm = new DesignerViewModel();
         vm.SelectedTreeNode = vm.TreeRoots[0];
@@ -73,7 +73,7 @@ public sealed class PropertyGridTests
         Row(grid, "Title").TextValue = "Quarterly \"report\"";
         await vm.RefreshCommand.ExecuteAsync(null);
         Assert.Contains(".Metadata(new DocumentMetadata(Title: \"Quarterly \\\"report\\\"\"))", vm.GeneratedCode);
-    }
+    });
 
     [Fact]
     public void EditorRulesParseInvariantKeepBadInputClampAndKeepOtherStyleFields()

@@ -769,6 +769,10 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
         // When SelectedElement is set from elsewhere, the tree follows it.
         if (value is not null && !ReferenceEquals(SelectedTreeNode?.Target, value))
         {
+            if (FindNode(TreeRoots.Count > 0 ? TreeRoots[0] : null, n => ReferenceEquals(n.Target, value)) is null)
+            {
+                RebuildTree(); // a run that an edit made (ParagraphNode.SimpleText) has no node yet
+            }
             SelectedTreeNode = FindNode(TreeRoots.Count > 0 ? TreeRoots[0] : null, n => ReferenceEquals(n.Target, value));
             SelectedTreeNode?.ExpandAncestors();
         }
