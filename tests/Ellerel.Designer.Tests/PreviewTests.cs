@@ -52,7 +52,7 @@ public sealed class PreviewTests
         // The second of two equal columns starts at 40 + 515 / 2; its text at 4 pt padding.
         vm.SelectedElement = vm.HitTest(0, new Point(305, 50));
         Assert.Same(table.Rows[0].Cells[1].Content.Runs[0], vm.SelectedTreeNode?.Target);
-        Assert.Same(table.Rows[0].Cells[0], vm.HitTest(0, new Point(100, 60)));
+        Assert.Same(table.Rows[0].Cells[0], vm.HitTest(0, new Point(100, 50))); // over its empty content, which has no node
         Assert.Null(vm.HitTest(0, new Point(300, 400)));
         Assert.Null(vm.HitTest(1, new Point(305, 50)));
     });

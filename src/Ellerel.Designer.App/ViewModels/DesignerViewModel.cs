@@ -785,7 +785,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
         HitboxDto? best = null;
         foreach (var hitbox in _hitboxes)
         {
-            if (hitbox.PageIndex != pageIndex)
+            if (hitbox.PageIndex != pageIndex || !_elementIdToNode.ContainsKey(hitbox.ElementId))
             {
                 continue;
             }
