@@ -66,7 +66,7 @@ namespace Ellerel.Companion.Shared
     {
         /// <summary>One box per numbered element per page it is drawn on, from the layout the renderer draws.</summary>
         public static PageGeometry Compute(Document document, IReadOnlyDictionary<IElement, int> ids) =>
-            new([.. Layout.Of(document).Pages.SelectMany((page, index) => page.Content.Boxes
+            new([.. Layout.Of(document).Pages.SelectMany((page, index) => page.Boxes
                 .Where(box => ids.ContainsKey(box.Element))
                 .Select(box => new HitboxDto(ids[box.Element], index, box.X, box.Y, box.Width, box.Height)))]);
     }

@@ -62,11 +62,6 @@ internal sealed record RasterImage(int PixelWidth, int PixelHeight, byte[] Rgb, 
     }
 }
 
-internal sealed class LaidOutPage
-{
-    public readonly Fragment Content = new();
-}
-
 internal sealed class Layout
 {
     private const float BlockGap = 4;
@@ -76,7 +71,7 @@ internal sealed class Layout
     private readonly Document _document;
     private readonly TextStyle _defaultStyle;
 
-    public readonly List<LaidOutPage> Pages = [];
+    public readonly List<Fragment> Pages = [];
     public readonly List<RasterImage> Images = [];
     public readonly List<float> Opacities = [];
     public PageSize Size { get; }
@@ -121,7 +116,7 @@ internal sealed class Layout
             {
                 NewPage();
             }
-            Pages[^1].Content.Place(fragment, left, y);
+            Pages[^1].Place(fragment, left, y);
             y += fragment.Height + BlockGap;
             pageEmpty = false;
         }
@@ -130,11 +125,11 @@ internal sealed class Layout
         {
             if (header is not null)
             {
-                page.Content.Place(header, left, top);
+                page.Place(header, left, top);
             }
             if (footer is not null)
             {
-                page.Content.Place(footer, left, bottom - footer.Height);
+                page.Place(footer, left, bottom - footer.Height);
             }
         }
 
@@ -142,7 +137,7 @@ internal sealed class Layout
 
         void NewPage()
         {
-            Pages.Add(new LaidOutPage());
+            Pages.Add(new Fragment());
             (y, pageEmpty) = (bodyTop, true);
         }
     }

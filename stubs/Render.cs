@@ -67,7 +67,7 @@ internal static class Pdf
         var (width, height) = (layout.Size.Width, layout.Size.Height);
         var kids = layout.Pages.Select(page =>
         {
-            var content = Encoding.ASCII.GetBytes(Fragment.Invariant($"1 0 0 -1 0 {height} cm\n") + layout.Underlay + page.Content.Ops);
+            var content = Encoding.ASCII.GetBytes(Fragment.Invariant($"1 0 0 -1 0 {height} cm\n") + layout.Underlay + page.Ops);
             var contents = Add("<< >>", content);
             return $"{Add(Fragment.Invariant($"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 {width} {height}] /Resources 3 0 R /Contents {contents} 0 R >>"))} 0 R";
         }).ToList();
