@@ -323,12 +323,7 @@ internal sealed class Layout
             var start = indentLeft + (i == 0 ? ps.IndentFirstLine ?? 0 : 0);
             var room = width - indentRight - start - used;
             var alignment = line.FirstOrDefault()?.Style.Alignment ?? fallback.Alignment ?? TextAlignment.LEFT;
-            var x = start + alignment switch
-            {
-                TextAlignment.CENTER => room / 2,
-                TextAlignment.RIGHT => room,
-                _ => 0,
-            };
+            var x = start + Aligned(alignment, room);
             var gaps = line.Sum(p => p.Text.Count(c => c == ' '));
             var wordSpacing = alignment == TextAlignment.JUSTIFY && i < lines.Count - 1 && gaps > 0 && room > 0 ? room / gaps : 0;
             foreach (var piece in line)
@@ -410,7 +405,7 @@ internal sealed class Layout
             : Share([.. Enumerable.Repeat((false, 1f), Math.Max(1, table.Rows.Max(r => (int?)r.Cells.Count) ?? 1))], width);
         foreach (var row in table.Rows)
         {
-            var cells = new List<(TableCell Cell, float X, float Width, Fragment Content)>();
+            var cells = new List<(TableCell Cell, float X, float Width, Thickness Padding, Fragment Content)>();
             var column = 0;
             foreach (var cell in row.Cells.TakeWhile(_ => column < columns.Length))
             {
@@ -436,13 +431,12 @@ internal sealed class Layout
                     content.Height += nestedFragment.Height;
                 }
                 content.Height += padding.Top + padding.Bottom;
-                cells.Add((cell, x, cellWidth, content));
+                cells.Add((cell, x, cellWidth, padding, content));
             }
 
             var rowHeight = Math.Max(_document.MinRowHeight ?? 24, cells.Count == 0 ? 0 : cells.Max(c => c.Content.Height));
-            foreach (var (cell, x, cellWidth, content) in cells)
+            foreach (var (cell, x, cellWidth, padding, content) in cells)
             {
-                var padding = cell.Style?.Padding ?? new Thickness(4, 4, 4, 4);
                 if (cell.Style?.BackgroundColor is { } background)
                 {
                     f.Fill(background, x, f.Height, cellWidth, rowHeight);
