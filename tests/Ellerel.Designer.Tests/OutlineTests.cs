@@ -52,6 +52,7 @@ public sealed class OutlineTests
         var vm = new DesignerViewModel();
         vm.AddTableCommand.Execute(null);
         var table = (TableNode)vm.Document.Elements[0];
+        var firstOutlineColumn = Node(vm, table.Columns[0]);
         Act(vm, table, "Add body row");
         Act(vm, table, "Add footer row");
         Act(vm, table, "Add column");
@@ -60,6 +61,9 @@ public sealed class OutlineTests
 
         Assert.Equal([RowKind.HEADER, RowKind.BODY, RowKind.BODY, RowKind.FOOTER], table.Rows.Select(r => r.Kind));
         Assert.Equal([3, 2, 3, 2], table.Rows.Select(r => r.Cells.Count));
+        table.Columns[0].Value = 3;
+        Assert.Equal("Relative 3", Node(vm, table.Columns[0]).DisplayText);
+        Assert.Equal("Relative 1", firstOutlineColumn.DisplayText); // a rebuilt outline lets go of the old one
         Act(vm, table.Rows[1], "Add cell");
         var cell = table.Rows[1].Cells[2];
         Act(vm, cell, "Add nested table");

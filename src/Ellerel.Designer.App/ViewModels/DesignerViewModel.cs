@@ -66,6 +66,8 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     }
 
     private readonly HashSet<System.Guid> _collapsedNodeIds = new();
+    // Handlers the current tree put on the model elements; a rebuild takes them off before it adds its own.
+    private readonly List<(INotifyPropertyChanged Element, PropertyChangedEventHandler Handler)> _elementHandlers = new();
 
     private void OnElementsChanged(object? sender, NotifyCollectionChangedEventArgs e) =>
         OnStructureChanged();
@@ -87,6 +89,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     private void RebuildTree()
     {
         var previousTarget = SelectedTreeNode?.Target;
+        DetachElementHandlers();
 
         var root = DesignerTreeBuilder.Build(Document, _collapsedNodeIds);
         AttachNodeTracking(root);
@@ -122,16 +125,27 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
 
         if (node.Target is INotifyPropertyChanged inpc)
         {
-            inpc.PropertyChanged += (_, _) =>
+            PropertyChangedEventHandler handler = (_, _) =>
             {
                 node.RefreshDisplayText();
                 ScheduleRebuild();
             };
+            inpc.PropertyChanged += handler;
+            _elementHandlers.Add((inpc, handler));
         }
         foreach (var child in node.Children)
         {
             AttachNodeTracking(child);
         }
+    }
+
+    private void DetachElementHandlers()
+    {
+        foreach (var (element, handler) in _elementHandlers)
+        {
+            element.PropertyChanged -= handler;
+        }
+        _elementHandlers.Clear();
     }
 
     private void AttachContextActions(DesignerTreeNode node)
@@ -596,7 +610,8 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
             MoveInList(paragraph.Runs, run, delta),
         (TableNode table, ColumnDefNode column) =>
             MoveInList(table.Columns, column, delta),
-        (TableNode table, TableRowNode row) =>
+        // A row moves only within its header/body/footer group.
+        (TableNode table, TableRowNode row) when table.Rows.ElementAtOrDefault(table.Rows.IndexOf(row) + delta)?.Kind == row.Kind =>
             MoveInList(table.Rows, row, delta),
         (TableRowNode row, TableCellNode cell) =>
             MoveInList(row.Cells, cell, delta),
@@ -668,10 +683,12 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     public static bool CanReorder(DesignerTreeNode source, DesignerTreeNode target) =>
         GetSharedOwningList(source, target) is not null;
 
-    // The single collection both nodes live in (under the same parent), or null if they don't share one.
+    // The single collection both nodes live in (under the same parent, and table rows in the same group),
+    // or null if they don't share one.
     private static System.Collections.IList? GetSharedOwningList(DesignerTreeNode source, DesignerTreeNode target)
     {
-        if (ReferenceEquals(source, target) || source.Parent is null || !ReferenceEquals(source.Parent, target.Parent))
+        if (ReferenceEquals(source, target) || source.Parent is null || !ReferenceEquals(source.Parent, target.Parent) ||
+            source.Target is TableRowNode sourceRow && target.Target is TableRowNode targetRow && sourceRow.Kind != targetRow.Kind)
         {
             return null;
         }
@@ -858,6 +875,9 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
 
     public void Dispose()
     {
+        _rebuildTimer.Stop();
+        Document.Elements.CollectionChanged -= OnElementsChanged;
+        DetachElementHandlers();
         _rebuildGeneration++;
         foreach (var page in Pages)
         {
