@@ -638,7 +638,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     /// Moves <paramref name="source"/> to the drop position over <paramref name="target"/> - directly
     /// before it, or directly after when <paramref name="placeAfter"/> is true - within their shared
     /// parent collection. Returns false when either node has no parent collection, the two nodes don't
-    /// share one (or live under different parents), or the move would land in place (a no-op, so no
+    /// share one (or live under different parents, or are table rows of different groups), or the move would land in place (a no-op, so no
     /// rebuild/selection churn for a drop back onto itself or onto its immediate neighbour on the same
     /// side).
     /// </summary>
@@ -677,7 +677,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     }
 
     /// <summary>
-    /// True when <paramref name="source"/> and <paramref name="target"/> share a parent collection,
+    /// True when <paramref name="source"/> and <paramref name="target"/> share a parent collection (table rows also their group),
     /// the same check <see cref="TryReorder"/> starts with, but without mutating anything.
     /// </summary>
     public static bool CanReorder(DesignerTreeNode source, DesignerTreeNode target) =>
