@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Ellerel.Core;
 using Ellerel.Designer.App.PropertyGrid;
@@ -8,10 +7,6 @@ namespace Ellerel.Designer.App.Model;
 /// <summary>A horizontal line (rule).</summary>
 public sealed partial class LineNode : DesignerElementBase, IInspectable, IPaginationConfigurable
 {
-    public LineNode()
-    {
-    }
-
     [ObservableProperty] private float thickness = 1;
     [ObservableProperty] private bool keepTogether;
     [ObservableProperty] private bool keepWithNext;
@@ -31,8 +26,8 @@ public sealed partial class LineNode : DesignerElementBase, IInspectable, IPagin
             [
                 PropertyEntry.Text("Thickness", () => PropertyParsing.Format(Thickness), value => Thickness = PropertyParsing.ParseFloat(value, Thickness)),
                 PropertyEntry.ColorField("Color", () => Color, value => Color = value),
-                PropertyEntry.Text("Width", () => this.Width is { } w ? PropertyParsing.Format(w) : "",
-                    value => Width = string.IsNullOrWhiteSpace(value) ? null : Math.Max(0.1f, PropertyParsing.ParseFloat(value, this.Width ?? 100f)),
+                PropertyEntry.Text("Width", () => Width is { } w ? PropertyParsing.Format(w) : "",
+                    value => Width = string.IsNullOrWhiteSpace(value) ? null : Math.Max(0.1f, PropertyParsing.ParseFloat(value, Width ?? 100f)),
                     "Length in points. Blank spans the full content width."),
                 PropertyEntry.Enum("Alignment", () => Alignment, value => Alignment = value == TextAlignment.JUSTIFY ? null : value, allowUnset: true),
                 PropertyEntry.Enum("Style", () => (LineStyle?)Style, value => Style = value ?? Style),

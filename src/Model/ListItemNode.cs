@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Ellerel.Designer.App.PropertyGrid;
 
@@ -7,10 +6,6 @@ namespace Ellerel.Designer.App.Model;
 /// <summary>One entry of a <see cref="ListNode"/>: a paragraph of inline content, plus an optional nested list.</summary>
 public sealed partial class ListItemNode : DesignerElementBase, IInspectable
 {
-    public ListItemNode()
-    {
-    }
-
     [ObservableProperty] private ListNode? subList;
 
     public override string OutlineLabel => Content.OutlineLabel;
