@@ -329,7 +329,6 @@ public static class CodeEmitter
 
             if (cell.NestedTable is { } nested)
             {
-                var captured = cell;
                 var trailingText = trailing.Count > 0 ? string.Join(", ", trailing) : null;
                 if (cell.IsTableOnly)
                 {
@@ -347,7 +346,7 @@ public static class CodeEmitter
                 else
                 {
                     AppendTwoLambdaBlockCall(sb, depth, "Cell", "p",
-                        p => EmitParagraphBody(p, depth + 1, captured.Content),
+                        p => EmitParagraphBody(p, depth + 1, cell.Content),
                         null, "t",
                         t => EmitTableBody(t, depth + 1, nested),
                         trailingText);
@@ -368,9 +367,8 @@ public static class CodeEmitter
             }
             else
             {
-                var captured = cell;
                 AppendBlockCall(sb, depth, "Cell", "p",
-                    p => EmitParagraphBody(p, depth + 1, captured.Content),
+                    p => EmitParagraphBody(p, depth + 1, cell.Content),
                     trailing.Count > 0 ? string.Join(", ", trailing) : null);
             }
         }
@@ -400,17 +398,15 @@ public static class CodeEmitter
         {
             if (item.SubList is { } subList)
             {
-                var capturedItem = item;
                 AppendTwoLambdaBlockCall(sb, depth, "Item", "p",
-                    p => EmitParagraphBody(p, depth + 1, capturedItem.Content),
+                    p => EmitParagraphBody(p, depth + 1, item.Content),
                     "children", "l",
                     l => EmitListBody(l, depth + 1, subList));
             }
             else
             {
-                var capturedItem = item;
                 AppendBlockCall(sb, depth, "Item", "p",
-                    p => EmitParagraphBody(p, depth + 1, capturedItem.Content));
+                    p => EmitParagraphBody(p, depth + 1, item.Content));
             }
         }
     }

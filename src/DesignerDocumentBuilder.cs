@@ -345,36 +345,35 @@ public static class DesignerDocumentBuilder
     {
         foreach (var cell in row.Cells)
         {
-            var captured = cell;
-            if (captured.NestedTable is { } nested)
+            if (cell.NestedTable is { } nested)
             {
-                if (captured.IsTableOnly)
+                if (cell.IsTableOnly)
                 {
                     r.Cell(
                         t => RealizeTable(t, nested),
-                        captured.Style,
-                        captured.ColumnSpan,
-                        captured.RowSpan);
+                        cell.Style,
+                        cell.ColumnSpan,
+                        cell.RowSpan);
                 }
                 else
                 {
                     r.Cell(
-                        p => RealizeParagraph(p, captured.Content),
+                        p => RealizeParagraph(p, cell.Content),
                         t => RealizeTable(t, nested),
-                        captured.Style,
-                        captured.ColumnSpan,
-                        captured.RowSpan,
-                        captured.TextStyle);
+                        cell.Style,
+                        cell.ColumnSpan,
+                        cell.RowSpan,
+                        cell.TextStyle);
                 }
             }
             else
             {
                 r.Cell(
-                    p => RealizeParagraph(p, captured.Content),
-                    captured.Style,
-                    captured.ColumnSpan,
-                    captured.RowSpan,
-                    captured.TextStyle);
+                    p => RealizeParagraph(p, cell.Content),
+                    cell.Style,
+                    cell.ColumnSpan,
+                    cell.RowSpan,
+                    cell.TextStyle);
             }
         }
     }
@@ -407,10 +406,9 @@ public static class DesignerDocumentBuilder
 
         foreach (var item in list.Items)
         {
-            var captured = item;
             builder.Item(
-                p => RealizeParagraph(p, captured.Content),
-                captured.SubList is { } sub
+                p => RealizeParagraph(p, item.Content),
+                item.SubList is { } sub
                     ? l => RealizeList(l, sub)
                     : null);
         }

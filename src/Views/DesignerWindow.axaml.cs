@@ -157,8 +157,7 @@ public sealed partial class DesignerWindow : Window
             return;
         }
 
-        var point = e.GetPosition(image);
-        var hit = vm.HitTest(page.PageIndex, new global::Avalonia.Point(point.X, point.Y));
+        var hit = vm.HitTest(page.PageIndex, e.GetPosition(image));
         if (hit is not null)
         {
             vm.SelectedElement = hit;
