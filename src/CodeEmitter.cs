@@ -2,8 +2,10 @@ namespace Ellerel.Designer.App;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using Ellerel.Core;
 using Model;
 
@@ -23,7 +25,7 @@ public static class CodeEmitter
     /// </summary>
     public static string Emit(DesignerDocument document)
     {
-        var sb = new System.Text.StringBuilder();
+        var sb = new StringBuilder();
         sb.Append("var document = Document.Create(doc => doc");
 
         var metadata = document.BuildMetadata();
@@ -69,8 +71,8 @@ public static class CodeEmitter
     }
 
     private static void EmitWatermark(
-        System.Text.StringBuilder sb,
-        Ellerel.Designer.App.Model.WatermarkSettings watermark)
+        StringBuilder sb,
+        WatermarkSettings watermark)
     {
         if (!watermark.IsEffective)
         {
@@ -79,7 +81,7 @@ public static class CodeEmitter
 
         AppendBlockCall(sb, 1, "Watermark", "w", w =>
         {
-            if (watermark.Mode == Ellerel.Designer.App.Model.WatermarkMode.TEXT)
+            if (watermark.Mode == WatermarkMode.TEXT)
             {
                 AppendCall(w, 2, "Text", EmitString(watermark.Text));
                 if (watermark.HasCustomColor)
@@ -112,8 +114,8 @@ public static class CodeEmitter
     }
 
     private static void EmitPageBackground(
-        System.Text.StringBuilder sb,
-        Ellerel.Designer.App.Model.PageBackgroundSettings background)
+        StringBuilder sb,
+        PageBackgroundSettings background)
     {
         if (!background.IsEffective)
         {
@@ -124,16 +126,16 @@ public static class CodeEmitter
         {
             switch (background.Mode)
             {
-                case Ellerel.Designer.App.Model.PageBackgroundMode.COLOR:
+                case PageBackgroundMode.COLOR:
                     AppendCall(b, 2, "Color", EmitColor(background.Color));
                     break;
-                case Ellerel.Designer.App.Model.PageBackgroundMode.GRADIENT:
+                case PageBackgroundMode.GRADIENT:
                     AppendCall(b, 2, "LinearGradient",
                         $"{EmitFloat(background.GradientAngle)}, " +
                         $"{EmitColor(background.GradientFrom)}, " +
                         $"{EmitColor(background.GradientTo)}");
                     break;
-                case Ellerel.Designer.App.Model.PageBackgroundMode.IMAGE:
+                case PageBackgroundMode.IMAGE:
                 {
                     if (background.ImageFit == PageBackgroundFit.COVER)
                     {
@@ -152,7 +154,7 @@ public static class CodeEmitter
         });
     }
 
-    private static void EmitTopLevel(System.Text.StringBuilder sb, int depth, IDesignerElement element)
+    private static void EmitTopLevel(StringBuilder sb, int depth, IDesignerElement element)
     {
         switch (element)
         {
@@ -245,7 +247,7 @@ public static class CodeEmitter
         }
     }
 
-    private static void EmitParagraphBody(System.Text.StringBuilder sb, int depth, ParagraphNode paragraph)
+    private static void EmitParagraphBody(StringBuilder sb, int depth, ParagraphNode paragraph)
     {
         if (paragraph.Style is not null)
         {
@@ -273,7 +275,7 @@ public static class CodeEmitter
         }
     }
 
-    private static void EmitTableBody(System.Text.StringBuilder sb, int depth, TableNode table)
+    private static void EmitTableBody(StringBuilder sb, int depth, TableNode table)
     {
         AppendBlockCall(sb, depth, "Columns", "c", c =>
         {
@@ -305,7 +307,7 @@ public static class CodeEmitter
         }
     }
 
-    private static void EmitRowCells(System.Text.StringBuilder sb, int depth, TableRowNode row)
+    private static void EmitRowCells(StringBuilder sb, int depth, TableRowNode row)
     {
         foreach (var cell in row.Cells)
         {
@@ -374,7 +376,7 @@ public static class CodeEmitter
         }
     }
 
-    private static void EmitListBody(System.Text.StringBuilder sb, int depth, ListNode list)
+    private static void EmitListBody(StringBuilder sb, int depth, ListNode list)
     {
         AppendCall(sb, depth, "Kind", $"ListKind.{list.Kind}");
         if (list.Format is { } format)
@@ -383,7 +385,7 @@ public static class CodeEmitter
         }
         if (list.Start is { } start)
         {
-            AppendCall(sb, depth, "Start", start.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            AppendCall(sb, depth, "Start", start.ToString(CultureInfo.InvariantCulture));
         }
         if (list.IndentWidth is { } indentWidth)
         {
@@ -411,7 +413,7 @@ public static class CodeEmitter
         }
     }
 
-    private static void EmitRowBody(System.Text.StringBuilder sb, int depth, RowNode row)
+    private static void EmitRowBody(StringBuilder sb, int depth, RowNode row)
     {
         foreach (var item in row.Items)
         {
@@ -430,7 +432,7 @@ public static class CodeEmitter
         }
     }
 
-    private static string EmitMetadata(Ellerel.Core.DocumentMetadata metadata)
+    private static string EmitMetadata(DocumentMetadata metadata)
     {
         var parts = new List<string>();
         if (metadata.Title is not null)
@@ -449,13 +451,13 @@ public static class CodeEmitter
         return "new DocumentMetadata(" + string.Join(", ", parts) + ")";
     }
 
-    private static string EmitPageSize(Ellerel.Core.PageSize pageSize, bool landscape)
+    private static string EmitPageSize(PageSize pageSize, bool landscape)
     {
-        var baseExpr = ReferenceEquals(pageSize, Ellerel.Core.PageSize.A3) ? "PageSize.A3"
-            : ReferenceEquals(pageSize, Ellerel.Core.PageSize.A4) ? "PageSize.A4"
-            : ReferenceEquals(pageSize, Ellerel.Core.PageSize.A5) ? "PageSize.A5"
-            : ReferenceEquals(pageSize, Ellerel.Core.PageSize.Letter) ? "PageSize.Letter"
-            : ReferenceEquals(pageSize, Ellerel.Core.PageSize.Legal) ? "PageSize.Legal"
+        var baseExpr = ReferenceEquals(pageSize, PageSize.A3) ? "PageSize.A3"
+            : ReferenceEquals(pageSize, PageSize.A4) ? "PageSize.A4"
+            : ReferenceEquals(pageSize, PageSize.A5) ? "PageSize.A5"
+            : ReferenceEquals(pageSize, PageSize.Letter) ? "PageSize.Letter"
+            : ReferenceEquals(pageSize, PageSize.Legal) ? "PageSize.Legal"
             : $"new PageSize({EmitFloat(pageSize.Width)}, {EmitFloat(pageSize.Height)})";
         return landscape ? baseExpr + ".Landscape()" : baseExpr;
     }
@@ -606,17 +608,17 @@ public static class CodeEmitter
 
         // Nested classes inside Colors represent named primary palettes
         // (Red, Blue, Grey, ...) each carrying shade constants like _500.
-        foreach (var nested in typeof(global::Ellerel.Core.Colors)
+        foreach (var nested in typeof(Colors)
             .GetNestedTypes(BindingFlags.Public | BindingFlags.Static))
         {
             foreach (var field in nested.GetFields(BindingFlags.Public | BindingFlags.Static))
             {
-                if (field.FieldType != typeof(global::Ellerel.Core.Color))
+                if (field.FieldType != typeof(Color))
                 {
                     continue;
                 }
 
-                var value = (global::Ellerel.Core.Color)field.GetValue(null)!;
+                var value = (Color)field.GetValue(null)!;
                 // First registration wins — shorter, more conventional
                 // palette names take precedence on hex collisions.
                 index.TryAdd(value.Hex, $"Colors.{nested.Name}.{field.Name}");
@@ -626,22 +628,22 @@ public static class CodeEmitter
         // Top-level Colors statics are fallbacks for shades that do not
         // live inside a named palette (Colors.White is the canonical
         // example). Same first-wins rule keeps palette constants on top.
-        foreach (var field in typeof(global::Ellerel.Core.Colors)
+        foreach (var field in typeof(Colors)
             .GetFields(BindingFlags.Public | BindingFlags.Static))
         {
-            if (field.FieldType != typeof(global::Ellerel.Core.Color))
+            if (field.FieldType != typeof(Color))
             {
                 continue;
             }
 
-            var value = (global::Ellerel.Core.Color)field.GetValue(null)!;
+            var value = (Color)field.GetValue(null)!;
             index.TryAdd(value.Hex, $"Colors.{field.Name}");
         }
 
         return index;
     }
 
-    private static string EmitColor(Ellerel.Core.Color color)
+    private static string EmitColor(Color color)
     {
         // Named palette hits read like code the user might have hand-
         // written using <see cref="Colors"/>; arbitrary hexes fall back
@@ -661,10 +663,10 @@ public static class CodeEmitter
         // a float and never parses as an integer expression.
         if (value == MathF.Floor(value))
         {
-            return value.ToString("0", System.Globalization.CultureInfo.InvariantCulture) + "f";
+            return value.ToString("0", CultureInfo.InvariantCulture) + "f";
         }
 
-        return value.ToString(System.Globalization.CultureInfo.InvariantCulture) + "f";
+        return value.ToString(CultureInfo.InvariantCulture) + "f";
     }
 
     private static string EmitString(string value)
@@ -689,18 +691,18 @@ public static class CodeEmitter
             : "[" + string.Join(", ", data) + "]";
     }
 
-    private static void AppendCall(System.Text.StringBuilder sb, int depth, string method, string args)
+    private static void AppendCall(StringBuilder sb, int depth, string method, string args)
     {
         sb.Append('\n').Append(string.Concat(Enumerable.Repeat(INDENT, depth)));
         sb.Append('.').Append(method).Append('(').Append(args).Append(')');
     }
 
     private static void AppendBlockCall(
-        System.Text.StringBuilder sb,
+        StringBuilder sb,
         int depth,
         string method,
         string paramName,
-        System.Action<System.Text.StringBuilder> body,
+        Action<StringBuilder> body,
         string? trailingArg = null)
     {
         sb.Append('\n').Append(string.Concat(Enumerable.Repeat(INDENT, depth)));
@@ -715,12 +717,12 @@ public static class CodeEmitter
     }
 
     private static void AppendBlockCallWithLeadingArg(
-        System.Text.StringBuilder sb,
+        StringBuilder sb,
         int depth,
         string method,
         string leadingArg,
         string paramName,
-        System.Action<System.Text.StringBuilder> body,
+        Action<StringBuilder> body,
         string? trailingArg = null)
     {
         sb.Append('\n').Append(string.Concat(Enumerable.Repeat(INDENT, depth)));
@@ -735,14 +737,14 @@ public static class CodeEmitter
     }
 
     private static void AppendTwoLambdaBlockCall(
-        System.Text.StringBuilder sb,
+        StringBuilder sb,
         int depth,
         string method,
         string firstParamName,
-        System.Action<System.Text.StringBuilder> firstBody,
+        Action<StringBuilder> firstBody,
         string? secondArgLabel,
         string secondParamName,
-        System.Action<System.Text.StringBuilder> secondBody,
+        Action<StringBuilder> secondBody,
         string? trailingArg = null)
     {
         var outerIndent = string.Concat(Enumerable.Repeat(INDENT, depth));

@@ -16,10 +16,10 @@ using CommunityToolkit.Mvvm.Input;
 
 namespace Ellerel.Designer.App.ViewModels;
 
-public sealed partial class DesignerViewModel : ObservableObject, System.IDisposable
+public sealed partial class DesignerViewModel : ObservableObject, IDisposable
 {
     private const double PIXELS_PER_POINT = 1.5;
-    private static readonly System.TimeSpan RebuildDebounce = System.TimeSpan.FromMilliseconds(250);
+    private static readonly TimeSpan RebuildDebounce = TimeSpan.FromMilliseconds(250);
 
     // Invalidates stale Task.Run renders so an older rebuild can't overwrite a newer one.
     private int _rebuildGeneration;
@@ -48,7 +48,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     [ObservableProperty]
     private bool isCodePanelVisible = true;
 
-    public System.Action<string>? CopyToClipboard { get; set; }
+    public Action<string>? CopyToClipboard { get; set; }
 
     private List<HitboxDto> _hitboxes = new();
     private Dictionary<int, IDesignerElement> _elementIdToNode = new();
@@ -65,7 +65,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
         RebuildTree();
     }
 
-    private readonly HashSet<System.Guid> _collapsedNodeIds = new();
+    private readonly HashSet<Guid> _collapsedNodeIds = new();
     // Handlers the current tree put on the model elements; a rebuild takes them off before it adds its own.
     private readonly List<(INotifyPropertyChanged Element, PropertyChangedEventHandler Handler)> _elementHandlers = new();
 
@@ -112,7 +112,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
             {
                 return;
             }
-            var id = (node.Target as IDesignerElement)?.Id ?? System.Guid.Empty;
+            var id = (node.Target as IDesignerElement)?.Id ?? Guid.Empty;
             if (node.IsExpanded)
             {
                 _collapsedNodeIds.Remove(id);
@@ -221,7 +221,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
         }
     }
 
-    private static DesignerTreeNode? FindNode(DesignerTreeNode? root, System.Func<DesignerTreeNode, bool> predicate)
+    private static DesignerTreeNode? FindNode(DesignerTreeNode? root, Func<DesignerTreeNode, bool> predicate)
     {
         if (root is null)
         {
@@ -335,10 +335,10 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
         SelectTarget(image);
     }
 
-    public System.Func<System.Threading.Tasks.Task<(byte[] Data, string FileName)?>>? ChooseImageAsync { get; set; }
+    public Func<Task<(byte[] Data, string FileName)?>>? ChooseImageAsync { get; set; }
 
     [RelayCommand]
-    private async System.Threading.Tasks.Task AddImage()
+    private async Task AddImage()
     {
         if (ChooseImageAsync is null)
         {
@@ -352,7 +352,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     }
 
     [RelayCommand]
-    private async System.Threading.Tasks.Task ReplaceImage(DesignerTreeNode? node)
+    private async Task ReplaceImage(DesignerTreeNode? node)
     {
         if (node?.Target is not ImageNode image || ChooseImageAsync is null)
         {
@@ -487,7 +487,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     }
 
     [RelayCommand]
-    private async System.Threading.Tasks.Task ChooseWatermarkImage()
+    private async Task ChooseWatermarkImage()
     {
         if (ChooseImageAsync is null)
         {
@@ -503,7 +503,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     }
 
     [RelayCommand]
-    private async System.Threading.Tasks.Task ChooseBackgroundImage()
+    private async Task ChooseBackgroundImage()
     {
         if (ChooseImageAsync is null)
         {
@@ -595,7 +595,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
         }
     }
 
-    private static bool Clear(System.Action clear)
+    private static bool Clear(Action clear)
     {
         clear();
         return true;
@@ -719,9 +719,9 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
     private void CopyCode() => CopyToClipboard?.Invoke(GeneratedCode);
 
     [RelayCommand]
-    private async System.Threading.Tasks.Task RefreshAsync() => await RebuildAsync();
+    private async Task RefreshAsync() => await RebuildAsync();
 
-    private async System.Threading.Tasks.Task RebuildAsync()
+    private async Task RebuildAsync()
     {
         _rebuildTimer.Stop();
         int generation = ++_rebuildGeneration;
@@ -733,7 +733,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
             var pdfBytes = DocumentRenderer.Render(core, OutputFormat.PDF);
             var (_, elementIds) = ElementTreeBuilder.Build(core);
             var geometry = CompanionGeometry.Compute(core, elementIds);
-            var pageBitmaps = await System.Threading.Tasks.Task.Run(() => PdfRasterizer.RasterizePages(pdfBytes, scale: PIXELS_PER_POINT));
+            var pageBitmaps = await Task.Run(() => PdfRasterizer.RasterizePages(pdfBytes, scale: PIXELS_PER_POINT));
             // A newer rebuild was requested while we rasterized - drop these bitmaps instead of clobbering it.
             if (generation != _rebuildGeneration)
             {
@@ -768,7 +768,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
             UpdateHighlights();
             Status = $"{Pages.Count} page(s) - click an element in the preview to select it.";
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             Status = $"Failed to render: {ex.Message}";
         }
@@ -832,7 +832,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
             return;
         }
         var subtree = CollectSubtreeTargets(SelectedTreeNode);
-        var perPage = Pages.Select(_ => new List<Avalonia.Rect>()).ToArray();
+        var perPage = Pages.Select(_ => new List<Rect>()).ToArray();
         if (subtree.Count > 0)
         {
             foreach (var hitbox in _hitboxes)
@@ -841,7 +841,7 @@ public sealed partial class DesignerViewModel : ObservableObject, System.IDispos
                     _elementIdToNode.TryGetValue(hitbox.ElementId, out var target) &&
                     subtree.Contains(target))
                 {
-                    perPage[hitbox.PageIndex].Add(new Avalonia.Rect(hitbox.X, hitbox.Y, hitbox.Width, hitbox.Height));
+                    perPage[hitbox.PageIndex].Add(new Rect(hitbox.X, hitbox.Y, hitbox.Width, hitbox.Height));
                 }
             }
         }

@@ -36,7 +36,7 @@ public sealed partial class DesignerWindow : Window
     // ---- Outline drag & drop --------------------------------------------------
 
     private DesignerTreeNode? _dragCandidate;
-    private global::Avalonia.Input.PointerPressedEventArgs? _dragTrigger;
+    private PointerPressedEventArgs? _dragTrigger;
     private Point _dragStartPosition;
 
     private void OnRowPointerPressed(object? sender, PointerPressedEventArgs e)
@@ -166,7 +166,7 @@ public sealed partial class DesignerWindow : Window
 
     // ---- File dialogs ---------------------------------------------------------
 
-    private async System.Threading.Tasks.Task<(byte[] Bytes, string? DisplayName)?> PickImageAsync()
+    private async Task<(byte[] Bytes, string? DisplayName)?> PickImageAsync()
     {
         var topLevel = TopLevel.GetTopLevel(this);
         if (topLevel is null)
@@ -190,7 +190,7 @@ public sealed partial class DesignerWindow : Window
         }
 
         await using var source = await files[0].OpenReadAsync();
-        using var memory = new System.IO.MemoryStream();
+        using var memory = new MemoryStream();
         await source.CopyToAsync(memory);
         return (memory.ToArray(), files[0].Name);
     }
@@ -210,7 +210,7 @@ public sealed partial class DesignerWindow : Window
             }) is { } file)
         {
             await using var stream = await file.OpenWriteAsync();
-            await using var writer = new System.IO.StreamWriter(stream);
+            await using var writer = new StreamWriter(stream);
             await writer.WriteAsync(viewModel.GeneratedCode);
         }
     }
