@@ -166,7 +166,7 @@ public sealed partial class DesignerWindow : Window
 
     // ---- File dialogs ---------------------------------------------------------
 
-    private async Task<(byte[] Bytes, string? DisplayName)?> PickImageAsync()
+    private async Task<(byte[] Data, string FileName)?> PickImageAsync()
     {
         var topLevel = TopLevel.GetTopLevel(this);
         if (topLevel is null)
