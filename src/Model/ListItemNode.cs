@@ -6,6 +6,11 @@ namespace Ellerel.Designer.App.Model;
 /// <summary>One entry of a <see cref="ListNode"/>: a paragraph of inline content, plus an optional nested list.</summary>
 public sealed partial class ListItemNode : DesignerElementBase, IInspectable
 {
+    public ListItemNode()
+    {
+        Content.PropertyChanged += (_, _) => OnPropertyChanged(nameof(Content));
+    }
+
     [ObservableProperty] private ListNode? subList;
 
     public override string OutlineLabel => Content.OutlineLabel;

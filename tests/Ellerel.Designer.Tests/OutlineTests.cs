@@ -86,6 +86,8 @@ public sealed class OutlineTests
         Act(vm, list.Items[0].Content, "Add link run");
         Assert.Equal([typeof(TextRunNode), typeof(LinkRunNode)], list.Items[0].Content.Runs.Select(r => r.GetType()));
         Assert.Same(list.Items[0].Content.Runs[1], vm.SelectedTarget);
+        list.Items[0].Content.SimpleText = "First";
+        Assert.Equal("First", Node(vm, list.Items[0]).DisplayText); // the item's label follows its text
     });
 
     [Fact]
